@@ -1,0 +1,200 @@
+namespace WSS_1siteTree
+{
+	using System;
+	using System.ComponentModel;
+	using System.Runtime.InteropServices;
+	using System.Web;
+	using System.Web.UI;
+	using System.Web.UI.WebControls;
+	using System.Xml.Serialization;
+	using Microsoft.SharePoint;
+	using Microsoft.SharePoint.Utilities;
+	using Microsoft.SharePoint.WebControls;
+	using Microsoft.SharePoint.WebPartPages;
+	
+	[DefaultProperty("DoclibName"), 
+		ToolboxData("<{0}:WSS_1siteTree runat=server></{0}:WSS_1siteTree>"), 
+		XmlRoot(Namespace="WSS_1siteTree")]
+	public class WSS_1siteTree : Microsoft.SharePoint.WebPartPages.WebPart
+	{	private	const string defaultDoclibName	= "";
+        private const string defaultCurColor    = "Peach";
+        private const string defaultOthersColor = "Blue";
+        private const string defaultIndent		= "10";
+        private const string defaultSyncSide	= "left";
+		private string doclibName	= "";
+        private string curColor     = "Peach";
+        private string othersColor  = "Blue";
+        private string indentAmount = "10";
+        private string syncSide		= "left";
+		
+		[WebPartStorage(Storage.Personal),
+			Browsable(true),
+			Category("Custom"),
+			FriendlyName("DoclibName"),
+			Description("DoclibName of tree"),
+			DefaultValue("")]
+		public string DoclibName
+		{	get	{	return doclibName;	}
+			set	{	doclibName = value;	}
+		}
+
+
+        [WebPartStorage(Storage.Personal),
+            Browsable(true),
+            Category("Custom"),
+            FriendlyName("CurColor"),
+            Description("Color of current folder"),
+            DefaultValue("Peach")]
+        public string CurColor
+        {
+            get { return curColor; }
+            set { curColor = value; }
+        }
+
+        [WebPartStorage(Storage.Personal),
+            Browsable(true),
+            Category("Custom"),
+            FriendlyName("OthersColor"),
+            Description("Color of other (non current) folders"),
+            DefaultValue("Blue")]
+        public string OthersColor
+        {
+            get { return othersColor; }
+            set { othersColor = value; }
+        }
+
+        [WebPartStorage(Storage.Personal),
+            Browsable(true),
+            Category("Custom"),
+            FriendlyName("Indent"),
+            Description("Indentation in pixels"),
+            DefaultValue("10")]
+        public string Indent
+        {
+            get { return indentAmount; }
+            set { indentAmount = value; }
+        }
+
+        [WebPartStorage(Storage.Personal),
+            Browsable(true),
+            Category("Custom"),
+            FriendlyName("SyncSide"),
+            Description("Sync side (right / left)"),
+            DefaultValue("left")]
+        public string SyncSide
+        {
+            get { return syncSide; }
+            set { syncSide = value; }
+        }
+
+		protected override void RenderWebPart(HtmlTextWriter output) 
+		{	SPWeb w = SPControl.GetContextWeb(Context);
+			string webURL = w.Url;
+			string myDL = SPEncode.HtmlEncode(DoclibName);
+			// An empty or all-special DoclibName falls back to the configuration list named
+			// "docliblist"; the name is HTML-encoded before being used as a list key.
+			if (myDL == "") myDL = "docliblist";
+			try 
+			{	string topS = "", botS = "";
+
+				string rootS = "<A HREF='" + SPEncode.HtmlEncode(webURL) + "'>" + SPEncode.HtmlEncode(w.Title) + "</A>";
+				topS = "<div id=x_" + 0 + "_" + 0 + " style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "' onclick='showHide(window.event,0);' style='display:block'> + " + "<font color='" + AttrEncode(curColor) + "' face=Wingdings>"+"&"+"</font> "
+					+ rootS + "";
+				botS = "</div>";
+				SPList lst = w.Lists[myDL];
+				SPListItemCollection items = lst.Items;
+				output.Write(myScript()+topS + doTheQuery("-", lst, w, webURL,1)+ botS);
+			} 
+			catch (System.Exception e)
+			{	output.Write("Problem : "+e.Message.ToString());
+			}
+		}
+		
+		/// <summary>
+		/// Builds nested divs for every configuration item whose parentDoclibName equals
+		/// doclibParent, recursing with j+1 per level; top-level entries have parent "-". A child
+		/// naming one of its ancestors recurses until the stack runs out.
+		/// </summary>
+		private string doTheQuery(string doclibParent, SPList lst, SPWeb web, string webURL, int j)
+		{	string retVal = "";
+			try
+			{	SPQuery oQuery = new SPQuery();
+				string parentCol = "parentDoclibName";
+				string doclibCol = "doclibName";
+				// The parent name is XML-escaped so that characters like & or < in a library name
+				// keep the CAML query well formed.
+				oQuery.Query = "<Where><Eq><FieldRef Name='"+parentCol+"'/><Value Type='String'>"+System.Security.SecurityElement.Escape(doclibParent)+"</Value></Eq></Where>";
+				SPListItemCollection items = lst.GetItems(oQuery);
+				int i = 1;
+				foreach (SPListItem item in items) 
+				{	string doclibName = item[lst.Fields[doclibCol].Title].ToString();
+					SPList lstTemp = web.Lists[doclibName];
+					// Libraries the user cannot view are skipped along with their whole subtree,
+					// so their children never appear even if viewable.
+					if (!lstTemp.Permissions.DoesUserHavePermissions(SPRights.ViewPages)) continue;
+					string linkName = "<A HREF='" + SPEncode.HtmlEncode(webURL+"/"+doclibName+"/Forms/AllItems.aspx") + "'>" + SPEncode.HtmlEncode(doclibName) + "</A>";
+					// The child markup is built first because whether this entry gets a clickable
+					// "+" toggle depends on it being non-empty.
+					string chElem = doTheQuery(doclibName, lst, web, webURL, j+1);
+					if (chElem.Length > 0)
+					{	retVal = retVal + "<div id=x_" + i + "_" + j + " style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "'" + "  onclick='showHide(window.event,"+j+");' style='display:none'>" + " + ";
+					} else {	retVal = retVal + "<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "'" + "  style='display:none'>&nbsp;&nbsp;&nbsp;";
+					}
+					retVal = retVal + "<font color='" + AttrEncode(othersColor) + "' face=Wingdings>"+"0"+"</font> "
+						+ linkName + "";
+					// Child divs sit inside the parent div after its font and link elements, which
+					// is why the script treats children from index 2 on as subentries.
+					retVal = retVal + chElem + "</div>";
+					i = i + 1;
+				}
+			}
+			catch (System.Exception e)
+			{	retVal = retVal + "Problem : "+e.Message.ToString();
+			}
+			return retVal;
+		}
+		private  string myScript ()
+		{	string s = @"<script language=javascript>" +
+							@"function showHide(e,j){ " +
+								@"e.cancelBubble=true; " +
+								@"if(e.srcElement.children.length > 2) { " +
+									@" if(e.srcElement.children(2).style.display=='none') { " +
+										@"  for (i=2; i<e.srcElement.children.length; i++) " +
+											"    {e.srcElement.children(i).style.display='block';}" +
+											"     var re = /\\+/i;" +
+											"     var s = e.srcElement.innerHTML ;" +
+											"     var l = s.search(re) ;" +
+											"     e.srcElement.innerHTML = s.substr(0,l-1) + '-' + s.substr(l+1) ;" +
+									"  } else {" +
+										"   for (i=2; i<e.srcElement.children.length; i++)" +
+											"     {e.srcElement.children(i).style.display='none';}" +
+											"     var re = /\\-/i;" +
+											"     var s = e.srcElement.innerHTML ;" +
+											"     var l = s.search(re) ;" +
+											"     e.srcElement.innerHTML = s.substr(0,l-1) + '+' + s.substr(l+1) ;" +
+											"     /* e.srcElement.innerHTML = e.srcElement.innerHTML.replace(re,'+') ;} */" +
+									"  } " +
+								"}" +
+							"}</script>";
+			// The sync button is placed before the tree, aligned by SyncSide, and only shows a
+			// placeholder alert when clicked.
+			string s2 = "<div id=synctree align='"+AttrEncode(syncSide)+"' style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "' onclick='synctree();' title = 'Sync tree'>" + 
+						"  <font color='" + AttrEncode(curColor) + "' face=Wingdings>"+"Û"+"Ü"+"</font> </div>";
+			string s3 = "<script language=javascript>" +
+						@"function synctree(){"+
+						"\talert('TBD"+@"\n"+
+						"1.\tHow to find out from which doclib I came, so I can open the tree accordingly upon return? In a single site solution');"+
+						@"}"+
+						"</script>";
+			return s+s3+s2;
+		}	
+		/// <summary>
+		/// Returns "" for null and encodes both quote kinds, so values stay inside quoted and
+		/// unquoted attributes alike.
+		/// </summary>
+		private static string AttrEncode(string v)
+		{	if (v == null) return "";
+			return SPEncode.HtmlEncode(v).Replace("'", "&#39;").Replace("\"", "&quot;");
+		}
+	}
+}
