@@ -10,12 +10,7 @@ using System.Runtime.InteropServices;
 using Microsoft.SharePoint.WebPartPages;
 using System.Web.UI.HtmlControls;
 using Microsoft.SharePoint.Portal;
-using Microsoft.SharePoint.Portal.Core;
-using Microsoft.SharePoint.Portal.Core.Security;
 using Microsoft.SharePoint.Portal.SiteData;
-using Microsoft.SharePoint.Portal.WebControls;
-using Microsoft.SharePoint.Portal.Topology;
-using Microsoft.SharePoint.Portal.Topology.Administration;
 using Microsoft.SharePoint.Utilities;
 
 namespace SPS_areaTree
