@@ -35,10 +35,9 @@ namespace Example
 			WebPart part = (WebPart)Activator.CreateInstance(Type.GetType(partClass + "." + partClass + ", " + partClass, true));
 			foreach (string setting in properties)
 			{
-				int eq = setting.IndexOf('=');
-				string name = eq < 0 ? setting : setting.Substring(0, eq);
-				(part.GetType().GetProperty(name) ?? throw new ArgumentException(partClass + " has no property " + name))
-					.SetValue(part, setting.Substring(eq + 1), null);
+				string[] pair = setting.Split(new[] { '=' }, 2);
+				(part.GetType().GetProperty(pair[0]) ?? throw new ArgumentException(partClass + " has no property " + pair[0]))
+					.SetValue(part, pair.Length > 1 ? pair[1] : "", null);
 			}
 			StringWriter html = new StringWriter();
 			part.RenderControl(new HtmlTextWriter(html));
