@@ -29,7 +29,7 @@ namespace Microsoft.SharePoint
 		}
 	}
 
-	public class SPWeb
+	public class SPWeb : IDisposable
 	{
 		internal readonly List<SPWeb> Subwebs = new List<SPWeb>();
 		internal readonly bool Denied;
@@ -57,6 +57,13 @@ namespace Microsoft.SharePoint
 		public SPWebCollection GetSubwebsForCurrentUser()
 		{
 			return new SPWebCollection(Subwebs.FindAll(w => !w.Denied));
+		}
+
+		/// <summary>
+		/// The stand-in's webs live in memory and hold nothing to release.
+		/// </summary>
+		public void Dispose()
+		{
 		}
 	}
 

@@ -129,15 +129,15 @@ namespace SPS_areaTree
 			if(Root=="")
 			{
 				string arName = "<A HREF='" + SPEncode.HtmlEncode(anArea.UrlNavigation) + "'>" + SPEncode.HtmlEncode(anArea.Title) + "</A>";
-				// Indent is inserted as given, so a bare number like "10" becomes "margin-left:10"
-				// with no unit.
-				outputHTML = "<div id=x_" + 0 + "_" + 0 + " style='cursor:hand;margin-top:2;margin-right:" + Indent + ";margin-left:" + Indent + "' onclick='showHide(window.event,0);' style='display:block'> + ";
+				// Indent is attribute-encoded but otherwise kept as given, so a bare number like "10"
+				// becomes "margin-left:10" with no unit.
+				outputHTML = "<div id=x_" + 0 + "_" + 0 + " style='cursor:hand;margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + "' onclick='showHide(window.event,0);' style='display:block'> + ";
 				// The current area gets id "open", which synctree uses as its starting point, and
 				// a distinct symbol and bold text.
 				if(anArea.UrlNavigation==curArea.UrlNavigation)
-					outputHTML = outputHTML + "<font id=open color=" + curColor + " face=Wingdings>" + (Char)49 + "</font> <B>" + arName + "</B>";
+					outputHTML = outputHTML + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>" + (Char)49 + "</font> <B>" + arName + "</B>";
 				else
-					outputHTML = outputHTML + "<font color=" + othersColor + " face=Wingdings>" + (Char)48 + "</font> " + arName;
+					outputHTML = outputHTML + "<font color='" + Attr(othersColor) + "' face=Wingdings>" + (Char)48 + "</font> " + arName;
 				outputHTMLEnd = "</div>";
 			}
 			output.Write(myScript() + outputHTML + listMySubAreas(pCtx,areaC,1,Root,curAreaUrl)+outputHTMLEnd);
@@ -177,10 +177,10 @@ namespace SPS_areaTree
 				" }" +
 				" }" +
 				"}</script>";
-			// SyncSide is placed in the align attribute as given, so values such as "left" or
+			// SyncSide is encoded into the quoted align attribute, so values such as "left" or
 			// "right" set the button's side.
-			string hzString = "<div id=synctree align="+syncSide+" style='cursor:hand;margin-top:2;margin-right:"+Indent+";margin-left:"+Indent+"' onclick='synctree();' title = 'Sync tree'>"+
-				"  <font color="+curColor+" face=Wingdings>" + (Char)219 + (Char)220 + "</font>" +
+			string hzString = "<div id=synctree align='"+Attr(syncSide)+"' style='cursor:hand;margin-top:2;margin-right:"+Attr(Indent)+";margin-left:"+Attr(Indent)+"' onclick='synctree();' title = 'Sync tree'>"+
+				"  <font color='"+Attr(curColor)+"' face=Wingdings>" + (Char)219 + (Char)220 + "</font>" +
 				" </div>";
 			// synctree starts at the element with id "open" and clicks each enclosing DIV up to
 			// the document root, so every branch above the current area opens.
@@ -225,25 +225,25 @@ namespace SPS_areaTree
 						{
 							// The script hides or shows only children from index 2 on, which
 							// relies on the font and anchor being the first two child elements.
-							symbol = symbol +		"<div id=x_" + i + "_" + j + " style='cursor:hand;margin-top:2;margin-right:" + Indent + ";margin-left:" + Indent + "' onclick='showHide(window.event," + j + ");'";
-							// Children of a matched Root start visible, while nested branches
-							// start hidden until clicked open.
+							symbol = symbol +		"<div id=x_" + i + "_" + j + " onclick='showHide(window.event," + j + ");' style='cursor:hand;margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + ";";
+							// A matched Root area starts visible, while the areas below it start
+							// hidden until clicked open.
 							if(topOfTree == "")
-								symbol=symbol+" style='display:none'> + ";	// Root closed
+								symbol=symbol+"display:none'> + ";	// Root closed
 							else
-								symbol=symbol+" style='display:block'> + "; // Root open
+								symbol=symbol+"display:block'> + "; // Root open
 						}
 						else
 						{
 							// Leaf areas get no click handler and no "+" marker, only spacing to
 							// line up with branch nodes.
-							symbol = symbol +		"<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + Indent + ";margin-left:" + Indent + "' ";
-							symbol = symbol +" style='display:none'>&nbsp;&nbsp;&nbsp;";				
+							symbol = symbol +		"<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + ";";
+							symbol = symbol + (topOfTree == "" ? "display:none" : "display:block") + "'>&nbsp;&nbsp;&nbsp;";				
 						}
 						if(anArea.UrlNavigation==curAreaUrl)
-							symbol = symbol + "<font id=open color=" + curColor + " face=Wingdings>" + (Char)49 + "</font> <B>" + arName + "</B>";
+							symbol = symbol + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>" + (Char)49 + "</font> <B>" + arName + "</B>";
 						else
-							symbol = symbol + "<font color=" + othersColor + " face=Wingdings>" + (Char)48 + "</font> " + arName;
+							symbol = symbol + "<font color='" + Attr(othersColor) + "' face=Wingdings>" + (Char)48 + "</font> " + arName;
 						symbol = symbol +
 							listMySubAreas(pCtx,anArea.Areas,j+1,"",curAreaUrl)+"</div>";
 					}
@@ -255,6 +255,14 @@ namespace SPS_areaTree
 				}
 			}
 			return symbol;
+		}
+
+		/// <summary>
+		/// Encodes a tool pane value for a quoted attribute.
+		/// </summary>
+		private static string Attr(string value)
+		{
+			return HttpUtility.HtmlAttributeEncode(value);
 		}
 	}
 

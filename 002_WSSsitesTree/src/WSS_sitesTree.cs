@@ -140,13 +140,13 @@ namespace WSS_sitesTree
 						// The click handler is only attached when this site has subsites. Ids are
 						// x_<position among siblings>_<depth>, so the same id can occur in
 						// different branches.
-						myWebs += "<div id=x_"+i+"_"+j+" style='cursor:hand;margin-top:2;margin-right:"+Attr(Indent)+";margin-left:"+Attr(Indent)+"'  onclick='showHide(window.event,"+j+");'";
-                        myWebs += " style='display:none'> + ";
+						myWebs += "<div id=x_"+i+"_"+j+" onclick='showHide(window.event,"+j+");' style='cursor:hand;margin-top:2;margin-right:"+Attr(Indent)+";margin-left:"+Attr(Indent)+";";
+                        myWebs += "display:none'> + ";
 					}
 					else
 					{
-                        myWebs += "<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + "' ";
-                        myWebs += " style='display:none'>&nbsp;&nbsp;&nbsp;";
+                        myWebs += "<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + ";";
+                        myWebs += "display:none'>&nbsp;&nbsp;&nbsp;";
 					}
                     if (myWeb.Url == curSiteUrl)
 					{
@@ -165,6 +165,7 @@ namespace WSS_sitesTree
                     i++;
 				}
 				catch {}
+				finally { myWeb.Dispose(); }
 			}
 			return myWebs;
 		}

@@ -1,6 +1,7 @@
 namespace WSS_1siteTree
 {
 	using System;
+	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System.Runtime.InteropServices;
 	using System.Web;
@@ -90,9 +91,8 @@ namespace WSS_1siteTree
 		protected override void RenderWebPart(HtmlTextWriter output) 
 		{	SPWeb w = SPControl.GetContextWeb(Context);
 			string webURL = w.Url;
-			string myDL = SPEncode.HtmlEncode(DoclibName);
-			// An empty or all-special DoclibName falls back to the configuration list named
-			// "docliblist"; the name is HTML-encoded before being used as a list key.
+			string myDL = DoclibName;
+			// An empty DoclibName falls back to the configuration list named "docliblist".
 			if (myDL == "") myDL = "docliblist";
 			try 
 			{	string topS = "", botS = "";
@@ -103,19 +103,19 @@ namespace WSS_1siteTree
 				botS = "</div>";
 				SPList lst = w.Lists[myDL];
 				SPListItemCollection items = lst.Items;
-				output.Write(myScript()+topS + doTheQuery("-", lst, w, webURL,1)+ botS);
+				output.Write(myScript()+topS + doTheQuery("-", lst, w, webURL,1, new List<string>())+ botS);
 			} 
 			catch (System.Exception e)
-			{	output.Write("Problem : "+e.Message.ToString());
+			{	output.Write("Problem : "+SPEncode.HtmlEncode(e.Message.ToString()));
 			}
 		}
 		
 		/// <summary>
 		/// Builds nested divs for every configuration item whose parentDoclibName equals
-		/// doclibParent, recursing with j+1 per level; top-level entries have parent "-". A child
-		/// naming one of its ancestors recurses until the stack runs out.
+		/// doclibParent, recursing with j+1 per level; top-level entries have parent "-". An entry
+		/// naming one of its ancestors, held in ancestors, is left out.
 		/// </summary>
-		private string doTheQuery(string doclibParent, SPList lst, SPWeb web, string webURL, int j)
+		private string doTheQuery(string doclibParent, SPList lst, SPWeb web, string webURL, int j, List<string> ancestors)
 		{	string retVal = "";
 			try
 			{	SPQuery oQuery = new SPQuery();
@@ -127,7 +127,8 @@ namespace WSS_1siteTree
 				SPListItemCollection items = lst.GetItems(oQuery);
 				int i = 1;
 				foreach (SPListItem item in items) 
-				{	string doclibName = item[lst.Fields[doclibCol].Title].ToString();
+				{	try {
+					string doclibName = item[lst.Fields[doclibCol].Title].ToString();
 					SPList lstTemp = web.Lists[doclibName];
 					// Libraries the user cannot view are skipped along with their whole subtree,
 					// so their children never appear even if viewable.
@@ -135,10 +136,13 @@ namespace WSS_1siteTree
 					string linkName = "<A HREF='" + SPEncode.HtmlEncode(webURL+"/"+doclibName+"/Forms/AllItems.aspx") + "'>" + SPEncode.HtmlEncode(doclibName) + "</A>";
 					// The child markup is built first because whether this entry gets a clickable
 					// "+" toggle depends on it being non-empty.
-					string chElem = doTheQuery(doclibName, lst, web, webURL, j+1);
+					if (ancestors.Contains(doclibName)) continue;
+					ancestors.Add(doclibName);
+					string chElem = doTheQuery(doclibName, lst, web, webURL, j+1, ancestors);
+					ancestors.Remove(doclibName);
 					if (chElem.Length > 0)
-					{	retVal = retVal + "<div id=x_" + i + "_" + j + " style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "'" + "  onclick='showHide(window.event,"+j+");' style='display:none'>" + " + ";
-					} else {	retVal = retVal + "<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "'" + "  style='display:none'>&nbsp;&nbsp;&nbsp;";
+					{	retVal = retVal + "<div id=x_" + i + "_" + j + " style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + ";display:none'" + "  onclick='showHide(window.event,"+j+");'>" + " + ";
+					} else {	retVal = retVal + "<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + ";display:none'>&nbsp;&nbsp;&nbsp;";
 					}
 					retVal = retVal + "<font color='" + AttrEncode(othersColor) + "' face=Wingdings>"+"0"+"</font> "
 						+ linkName + "";
@@ -146,6 +150,9 @@ namespace WSS_1siteTree
 					// is why the script treats children from index 2 on as subentries.
 					retVal = retVal + chElem + "</div>";
 					i = i + 1;
+					} catch (System.Exception e)
+					{	retVal = retVal + "Problem : "+SPEncode.HtmlEncode(e.Message.ToString());
+					}
 				}
 			}
 			catch (System.Exception e)
