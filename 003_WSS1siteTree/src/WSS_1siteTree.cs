@@ -129,6 +129,7 @@ namespace WSS_1siteTree
 				foreach (SPListItem item in items) 
 				{	try {
 					string doclibName = item[lst.Fields[doclibCol].Title].ToString();
+					if (ancestors.Contains(doclibName)) continue;
 					SPList lstTemp = web.Lists[doclibName];
 					// Libraries the user cannot view are skipped along with their whole subtree,
 					// so their children never appear even if viewable.
@@ -136,7 +137,6 @@ namespace WSS_1siteTree
 					string linkName = "<A HREF='" + SPEncode.HtmlEncode(webURL+"/"+doclibName+"/Forms/AllItems.aspx") + "'>" + SPEncode.HtmlEncode(doclibName) + "</A>";
 					// The child markup is built first because whether this entry gets a clickable
 					// "+" toggle depends on it being non-empty.
-					if (ancestors.Contains(doclibName)) continue;
 					ancestors.Add(doclibName);
 					string chElem = doTheQuery(doclibName, lst, web, webURL, j+1, ancestors);
 					ancestors.Remove(doclibName);
