@@ -123,12 +123,10 @@ namespace Microsoft.SharePoint
 				foreach (XmlAttribute field in itemElement.Attributes)
 					if (!fieldNames.Contains(field.Name)) fieldNames.Add(field.Name);
 			}
-			Items = new SPListItemCollection(items);
 			Fields = new SPFieldCollection(fieldNames);
 			Permissions = new SPPermissionCollection(element.GetAttribute("denied") != "true");
 		}
 
-		public SPListItemCollection Items { get; private set; }
 		public SPFieldCollection Fields { get; private set; }
 		public SPPermissionCollection Permissions { get; private set; }
 

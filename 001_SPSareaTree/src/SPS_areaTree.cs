@@ -131,13 +131,13 @@ namespace SPS_areaTree
 				string arName = "<A HREF='" + SPEncode.HtmlEncode(anArea.UrlNavigation) + "'>" + SPEncode.HtmlEncode(anArea.Title) + "</A>";
 				// Indent is attribute-encoded but otherwise kept as given, so a bare number like "10"
 				// becomes "margin-left:10" with no unit.
-				outputHTML = "<div id=x_" + 0 + "_" + 0 + " style='cursor:hand;margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + "' onclick='showHide(window.event,0);' style='display:block'> + ";
+				outputHTML = "<div id=x_0_0 style='cursor:hand;margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + "' onclick='showHide(window.event,0);' style='display:block'> + ";
 				// The current area gets id "open", which synctree uses as its starting point, and
 				// a distinct symbol and bold text.
 				if(anArea.UrlNavigation==curArea.UrlNavigation)
-					outputHTML = outputHTML + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>" + (Char)49 + "</font> <B>" + arName + "</B>";
+					outputHTML = outputHTML + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>1</font> <B>" + arName + "</B>";
 				else
-					outputHTML = outputHTML + "<font color='" + Attr(othersColor) + "' face=Wingdings>" + (Char)48 + "</font> " + arName;
+					outputHTML = outputHTML + "<font color='" + Attr(othersColor) + "' face=Wingdings>0</font> " + arName;
 				outputHTMLEnd = "</div>";
 			}
 			output.Write(myScript() + outputHTML + listMySubAreas(pCtx,areaC,1,Root,curAreaUrl)+outputHTMLEnd);
@@ -180,7 +180,7 @@ namespace SPS_areaTree
 			// SyncSide is encoded into the quoted align attribute, so values such as "left" or
 			// "right" set the button's side.
 			string hzString = "<div id=synctree align='"+Attr(syncSide)+"' style='cursor:hand;margin-top:2;margin-right:"+Attr(Indent)+";margin-left:"+Attr(Indent)+"' onclick='synctree();' title = 'Sync tree'>"+
-				"  <font color='"+Attr(curColor)+"' face=Wingdings>" + (Char)219 + (Char)220 + "</font>" +
+				"  <font color='"+Attr(curColor)+"' face=Wingdings>ÛÜ</font>" +
 				" </div>";
 			// synctree starts at the element with id "open" and clicks each enclosing DIV up to
 			// the document root, so every branch above the current area opens.
@@ -241,17 +241,16 @@ namespace SPS_areaTree
 							symbol = symbol + (topOfTree == "" ? "display:none" : "display:block") + "'>&nbsp;&nbsp;&nbsp;";				
 						}
 						if(anArea.UrlNavigation==curAreaUrl)
-							symbol = symbol + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>" + (Char)49 + "</font> <B>" + arName + "</B>";
+							symbol = symbol + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>1</font> <B>" + arName + "</B>";
 						else
-							symbol = symbol + "<font color='" + Attr(othersColor) + "' face=Wingdings>" + (Char)48 + "</font> " + arName;
+							symbol = symbol + "<font color='" + Attr(othersColor) + "' face=Wingdings>0</font> " + arName;
 						symbol = symbol +
 							listMySubAreas(pCtx,anArea.Areas,j+1,"",curAreaUrl)+"</div>";
 					}
 					else // Do recursion but don't print previous levels
 						symbol = symbol + listMySubAreas(pCtx,anArea.Areas,j+1,Root,curAreaUrl);
-				}catch(Exception e)
+				}catch(Exception)
 				{
-					;
 				}
 			}
 			return symbol;

@@ -110,7 +110,7 @@ namespace WSS_sitesTree
 			}
 			else
 			{
-				myWebs = myWebs + "<font color='" + Attr(othersColor) +"' face=Wingdings>0</font> " + rootName +"";
+				myWebs = myWebs + "<font color='" + Attr(othersColor) +"' face=Wingdings>0</font> " + rootName;
 			}
 			endTag = "</div>";
 			output.Write(myScript() + myWebs + listMySubWebs(mySubWebs ,1, curWeb.Url) + endTag);
@@ -156,7 +156,7 @@ namespace WSS_sitesTree
 					}
 					else
 					{
-                        myWebs = myWebs + "<font color='" + Attr(othersColor) + "' face=Wingdings>0</font> " + rootName + "";
+                        myWebs = myWebs + "<font color='" + Attr(othersColor) + "' face=Wingdings>0</font> " + rootName;
 					}
                     // The child markup is added before this div is closed, so subsite divs become
                     // element children of this div. That nesting is what showHide walks, and j+1
@@ -213,7 +213,7 @@ namespace WSS_sitesTree
                 "' style='cursor:hand;margin-top:2;margin-right:" +
                 Attr(Indent) + ";margin-left:" + Attr(Indent) +
                 "' onclick='synctree();' title = 'Sync tree'>  <font color='" +
-                Attr(curColor) + "' face=Wingdings>" + 'Û' + 'Ü' + "</font> </div>";
+                Attr(curColor) + "' face=Wingdings>ÛÜ</font> </div>";
 
             // Starting from the element with id open, this climbs parent by parent and clicks
             // every enclosing DIV. Each click runs that div's showHide, which toggles its

@@ -22,18 +22,18 @@ namespace WSS_1siteTree
         private const string defaultOthersColor = "Blue";
         private const string defaultIndent		= "10";
         private const string defaultSyncSide	= "left";
-		private string doclibName	= "";
-        private string curColor     = "Peach";
-        private string othersColor  = "Blue";
-        private string indentAmount = "10";
-        private string syncSide		= "left";
+		private string doclibName	= defaultDoclibName;
+        private string curColor     = defaultCurColor;
+        private string othersColor  = defaultOthersColor;
+        private string indentAmount = defaultIndent;
+        private string syncSide		= defaultSyncSide;
 		
 		[WebPartStorage(Storage.Personal),
 			Browsable(true),
 			Category("Custom"),
 			FriendlyName("DoclibName"),
 			Description("DoclibName of tree"),
-			DefaultValue("")]
+			DefaultValue(defaultDoclibName)]
 		public string DoclibName
 		{	get	{	return doclibName;	}
 			set	{	doclibName = value;	}
@@ -45,7 +45,7 @@ namespace WSS_1siteTree
             Category("Custom"),
             FriendlyName("CurColor"),
             Description("Color of current folder"),
-            DefaultValue("Peach")]
+            DefaultValue(defaultCurColor)]
         public string CurColor
         {
             get { return curColor; }
@@ -57,7 +57,7 @@ namespace WSS_1siteTree
             Category("Custom"),
             FriendlyName("OthersColor"),
             Description("Color of other (non current) folders"),
-            DefaultValue("Blue")]
+            DefaultValue(defaultOthersColor)]
         public string OthersColor
         {
             get { return othersColor; }
@@ -69,7 +69,7 @@ namespace WSS_1siteTree
             Category("Custom"),
             FriendlyName("Indent"),
             Description("Indentation in pixels"),
-            DefaultValue("10")]
+            DefaultValue(defaultIndent)]
         public string Indent
         {
             get { return indentAmount; }
@@ -81,7 +81,7 @@ namespace WSS_1siteTree
             Category("Custom"),
             FriendlyName("SyncSide"),
             Description("Sync side (right / left)"),
-            DefaultValue("left")]
+            DefaultValue(defaultSyncSide)]
         public string SyncSide
         {
             get { return syncSide; }
@@ -98,15 +98,14 @@ namespace WSS_1siteTree
 			{	string topS = "", botS = "";
 
 				string rootS = "<A HREF='" + SPEncode.HtmlEncode(webURL) + "'>" + SPEncode.HtmlEncode(w.Title) + "</A>";
-				topS = "<div id=x_" + 0 + "_" + 0 + " style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "' onclick='showHide(window.event,0);' style='display:block'> + " + "<font color='" + AttrEncode(curColor) + "' face=Wingdings>"+"&"+"</font> "
-					+ rootS + "";
+				topS = "<div id=x_0_0 style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "' onclick='showHide(window.event,0);' style='display:block'> + <font color='" + AttrEncode(curColor) + "' face=Wingdings>&</font> "
+					+ rootS;
 				botS = "</div>";
 				SPList lst = w.Lists[myDL];
-				SPListItemCollection items = lst.Items;
 				output.Write(myScript()+topS + doTheQuery("-", lst, w, webURL,1, new List<string>())+ botS);
 			} 
 			catch (System.Exception e)
-			{	output.Write("Problem : "+SPEncode.HtmlEncode(e.Message.ToString()));
+			{	output.Write("Problem : "+SPEncode.HtmlEncode(e.Message));
 			}
 		}
 		
@@ -141,22 +140,22 @@ namespace WSS_1siteTree
 					string chElem = doTheQuery(doclibName, lst, web, webURL, j+1, ancestors);
 					ancestors.Remove(doclibName);
 					if (chElem.Length > 0)
-					{	retVal = retVal + "<div id=x_" + i + "_" + j + " style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + ";display:none'" + "  onclick='showHide(window.event,"+j+");'>" + " + ";
+					{	retVal = retVal + "<div id=x_" + i + "_" + j + " style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + ";display:none'  onclick='showHide(window.event,"+j+");'> + ";
 					} else {	retVal = retVal + "<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + ";display:none'>&nbsp;&nbsp;&nbsp;";
 					}
-					retVal = retVal + "<font color='" + AttrEncode(othersColor) + "' face=Wingdings>"+"0"+"</font> "
-						+ linkName + "";
+					retVal = retVal + "<font color='" + AttrEncode(othersColor) + "' face=Wingdings>0</font> "
+						+ linkName;
 					// Child divs sit inside the parent div after its font and link elements, which
 					// is why the script treats children from index 2 on as subentries.
 					retVal = retVal + chElem + "</div>";
 					i = i + 1;
 					} catch (System.Exception e)
-					{	retVal = retVal + "Problem : "+SPEncode.HtmlEncode(e.Message.ToString());
+					{	retVal = retVal + "Problem : "+SPEncode.HtmlEncode(e.Message);
 					}
 				}
 			}
 			catch (System.Exception e)
-			{	retVal = retVal + "Problem : "+e.Message.ToString();
+			{	retVal = retVal + "Problem : "+e.Message;
 			}
 			return retVal;
 		}
@@ -186,7 +185,7 @@ namespace WSS_1siteTree
 			// The sync button is placed before the tree, aligned by SyncSide, and only shows a
 			// placeholder alert when clicked.
 			string s2 = "<div id=synctree align='"+AttrEncode(syncSide)+"' style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "' onclick='synctree();' title = 'Sync tree'>" + 
-						"  <font color='" + AttrEncode(curColor) + "' face=Wingdings>"+"Û"+"Ü"+"</font> </div>";
+						"  <font color='" + AttrEncode(curColor) + "' face=Wingdings>ÛÜ</font> </div>";
 			string s3 = "<script language=javascript>" +
 						@"function synctree(){"+
 						"\talert('TBD"+@"\n"+
