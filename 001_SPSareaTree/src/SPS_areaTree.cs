@@ -152,7 +152,7 @@ namespace SPS_areaTree
 		{
 			// Expanding or collapsing swaps the first "+" or "-" in the div's markup, which is the
 			// marker written right after the opening tag.
-			string script1 = "<script language=javascript>"+
+			string showHideScript = "<script language=javascript>"+
 				"function showHide(e,j)"+
 				"{"+
 				" e.cancelBubble=true;"+
@@ -179,12 +179,12 @@ namespace SPS_areaTree
 				"}</script>";
 			// SyncSide is encoded into the quoted align attribute, so values such as "left" or
 			// "right" set the button's side.
-			string hzString = "<div id=synctree align='"+Attr(syncSide)+"' style='cursor:hand;margin-top:2;margin-right:"+Attr(Indent)+";margin-left:"+Attr(Indent)+"' onclick='synctree();' title = 'Sync tree'>"+
+			string syncTreeButton = "<div id=synctree align='"+Attr(syncSide)+"' style='cursor:hand;margin-top:2;margin-right:"+Attr(Indent)+";margin-left:"+Attr(Indent)+"' onclick='synctree();' title = 'Sync tree'>"+
 				"  <font color='"+Attr(curColor)+"' face=Wingdings>ÛÜ</font>" +
 				" </div>";
 			// synctree starts at the element with id "open" and clicks each enclosing DIV up to
 			// the document root, so every branch above the current area opens.
-			string script2 = "<script language=javascript>"+
+			string syncTreeScript = "<script language=javascript>"+
 				"function synctree()"+
 				"{"+
 				"\tvar el = document.all['open'];"+
@@ -193,7 +193,7 @@ namespace SPS_areaTree
 				"\t\tif (el.parentElement == null) { break; } "+
 				"\t} }</script>";
 
-			return script1+script2+hzString;
+			return showHideScript+syncTreeScript+syncTreeButton;
 		}
 
 		/// <summary>
@@ -207,7 +207,7 @@ namespace SPS_areaTree
 		/// <returns>html of tree</returns>
 		private string listMySubAreas(PortalContext pCtx,AreaCollection areaC,int j, string topOfTree, string curAreaUrl)
 		{
-			string symbol = "";
+			string myAreas = "";
 
 			for(uint i=0;i < areaC.Count;i++)
 			{
@@ -225,35 +225,35 @@ namespace SPS_areaTree
 						{
 							// The script hides or shows only children from index 2 on, which
 							// relies on the font and anchor being the first two child elements.
-							symbol = symbol +		"<div id=x_" + i + "_" + j + " onclick='showHide(window.event," + j + ");' style='cursor:hand;margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + ";";
+							myAreas = myAreas +		"<div id=x_" + i + "_" + j + " onclick='showHide(window.event," + j + ");' style='cursor:hand;margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + ";";
 							// A matched Root area starts visible, while the areas below it start
 							// hidden until clicked open.
 							if(topOfTree == "")
-								symbol=symbol+"display:none'> + ";	// Root closed
+								myAreas=myAreas+"display:none'> + ";	// Root closed
 							else
-								symbol=symbol+"display:block'> + "; // Root open
+								myAreas=myAreas+"display:block'> + "; // Root open
 						}
 						else
 						{
 							// Leaf areas get no click handler and no "+" marker, only spacing to
 							// line up with branch nodes.
-							symbol = symbol +		"<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + ";";
-							symbol = symbol + (topOfTree == "" ? "display:none" : "display:block") + "'>&nbsp;&nbsp;&nbsp;";				
+							myAreas = myAreas +		"<div id=x_" + i + "_" + j + " style='margin-top:2;margin-right:" + Attr(Indent) + ";margin-left:" + Attr(Indent) + ";";
+							myAreas = myAreas + (topOfTree == "" ? "display:none" : "display:block") + "'>&nbsp;&nbsp;&nbsp;";				
 						}
 						if(anArea.UrlNavigation==curAreaUrl)
-							symbol = symbol + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>1</font> <B>" + arName + "</B>";
+							myAreas = myAreas + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>1</font> <B>" + arName + "</B>";
 						else
-							symbol = symbol + "<font color='" + Attr(othersColor) + "' face=Wingdings>0</font> " + arName;
-						symbol = symbol +
+							myAreas = myAreas + "<font color='" + Attr(othersColor) + "' face=Wingdings>0</font> " + arName;
+						myAreas = myAreas +
 							listMySubAreas(pCtx,anArea.Areas,j+1,"",curAreaUrl)+"</div>";
 					}
 					else // Do recursion but don't print previous levels
-						symbol = symbol + listMySubAreas(pCtx,anArea.Areas,j+1,Root,curAreaUrl);
+						myAreas = myAreas + listMySubAreas(pCtx,anArea.Areas,j+1,Root,curAreaUrl);
 				}catch(Exception)
 				{
 				}
 			}
-			return symbol;
+			return myAreas;
 		}
 
 		/// <summary>

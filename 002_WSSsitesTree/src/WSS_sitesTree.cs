@@ -94,17 +94,17 @@ namespace WSS_sitesTree
 			string myWebs = "";
 			string endTag = "";
 			// The root site is always drawn expanded, whatever subsites the user can see.
-			SPWeb tmpWeb = mySite.RootWeb;
+			SPWeb rootWeb = mySite.RootWeb;
             string rootName = "<A HREF='"+
-                SPEncode.HtmlEncode(tmpWeb.Url)+
+                SPEncode.HtmlEncode(rootWeb.Url)+
                 "'>" +
-                SPEncode.HtmlEncode(tmpWeb.Title) +
+                SPEncode.HtmlEncode(rootWeb.Title) +
                 "</A>";
 			// The text " + " comes before the font and link so that showHide can find the first
 			// '+' and swap it for '-'. Element children 0 and 1 are the icon and the link, and
 			// nested site divs start at index 2.
 			myWebs = "<div id=x_0_0 style='cursor:hand;margin-top:2;margin-right:"+Attr(Indent)+";margin-left:"+Attr(Indent)+"' onclick='showHide(window.event,0);' style='display:block'> + ";
-            if (curWeb.Url == tmpWeb.Url)
+            if (curWeb.Url == rootWeb.Url)
 			{
                 myWebs = myWebs + "<font id=open color='" + Attr(curColor) + "' face=Wingdings>1</font> <B>" + rootName + "</B>";
 			}
@@ -129,7 +129,7 @@ namespace WSS_sitesTree
 				// is not increased, so the next site takes its position number.
 				try
 				{
-                    string rootName="<A HREF='"+
+                    string webName="<A HREF='"+
                         SPEncode.HtmlEncode(myWeb.Url)+
                         "'>" +
                         SPEncode.HtmlEncode(myWeb.Title) +
@@ -152,11 +152,11 @@ namespace WSS_sitesTree
 					{
                         // id=open marks the current site for synctree. A match needs the URL
                         // strings to be exactly equal.
-                        myWebs = myWebs + "<font id=open color='" + Attr(curColor) +"' face=Wingdings>1</font> <B>" + rootName + "</B>";
+                        myWebs = myWebs + "<font id=open color='" + Attr(curColor) +"' face=Wingdings>1</font> <B>" + webName + "</B>";
 					}
 					else
 					{
-                        myWebs = myWebs + "<font color='" + Attr(othersColor) + "' face=Wingdings>0</font> " + rootName;
+                        myWebs = myWebs + "<font color='" + Attr(othersColor) + "' face=Wingdings>0</font> " + webName;
 					}
                     // The child markup is added before this div is closed, so subsite divs become
                     // element children of this div. That nesting is what showHide walks, and j+1
@@ -181,7 +181,7 @@ namespace WSS_sitesTree
 
 		private string myScript()
 		{
-			string res1 = "<script language=javascript>" +
+			string showHideScript = "<script language=javascript>" +
 				"function showHide(e,j){ " +
 				"e.cancelBubble=true; " +
 				"if(e.srcElement.children.length > 2) { "+
@@ -208,7 +208,7 @@ namespace WSS_sitesTree
 				"}"+
 				"}</script>";
             // The sync button uses the current-site colour and the Wingdings face for its glyph.
-            string res2 = "<div id=synctree align='" + 
+            string syncTreeButton = "<div id=synctree align='" + 
                 Attr(SyncSide) + 
                 "' style='cursor:hand;margin-top:2;margin-right:" +
                 Attr(Indent) + ";margin-left:" + Attr(Indent) +
@@ -218,13 +218,13 @@ namespace WSS_sitesTree
             // Starting from the element with id open, this climbs parent by parent and clicks
             // every enclosing DIV. Each click runs that div's showHide, which toggles its
             // children. The loop stops at the top of the document or when there is no parent.
-            string res3 = "<script language=javascript>" +
+            string syncTreeScript = "<script language=javascript>" +
                 "function synctree(){\tvar el = document.all['open'];\tfor (el ; el.id != 'HTML'; el = el.parentElement){" +
                 "\t\tif (el.tagName == 'DIV') { el.click(); } \t\tif (el.parentElement == null) { break; } \t} }" +
                 "</script>";
             // Both functions are emitted before the sync div, so they exist before anything can be
             // clicked.
-            return res1+res3+res2;
+            return showHideScript+syncTreeScript+syncTreeButton;
         }
         }
 	}

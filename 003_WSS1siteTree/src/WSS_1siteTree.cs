@@ -129,10 +129,10 @@ namespace WSS_1siteTree
 				{	try {
 					string doclibName = item[lst.Fields[doclibCol].Title].ToString();
 					if (ancestors.Contains(doclibName)) continue;
-					SPList lstTemp = web.Lists[doclibName];
+					SPList doclib = web.Lists[doclibName];
 					// Libraries the user cannot view are skipped along with their whole subtree,
 					// so their children never appear even if viewable.
-					if (!lstTemp.Permissions.DoesUserHavePermissions(SPRights.ViewPages)) continue;
+					if (!doclib.Permissions.DoesUserHavePermissions(SPRights.ViewPages)) continue;
 					string linkName = "<A HREF='" + SPEncode.HtmlEncode(webURL+"/"+doclibName+"/Forms/AllItems.aspx") + "'>" + SPEncode.HtmlEncode(doclibName) + "</A>";
 					// The child markup is built first because whether this entry gets a clickable
 					// "+" toggle depends on it being non-empty.
@@ -160,7 +160,7 @@ namespace WSS_1siteTree
 			return retVal;
 		}
 		private  string myScript ()
-		{	string s = @"<script language=javascript>" +
+		{	string showHideScript = @"<script language=javascript>" +
 							@"function showHide(e,j){ " +
 								@"e.cancelBubble=true; " +
 								@"if(e.srcElement.children.length > 2) { " +
@@ -184,15 +184,15 @@ namespace WSS_1siteTree
 							"}</script>";
 			// The sync button is placed before the tree, aligned by SyncSide, and only shows a
 			// placeholder alert when clicked.
-			string s2 = "<div id=synctree align='"+AttrEncode(syncSide)+"' style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "' onclick='synctree();' title = 'Sync tree'>" + 
+			string syncTreeButton = "<div id=synctree align='"+AttrEncode(syncSide)+"' style='cursor:hand;margin-top:2;margin-right:" + AttrEncode(Indent) + ";margin-left:" + AttrEncode(Indent) + "' onclick='synctree();' title = 'Sync tree'>" + 
 						"  <font color='" + AttrEncode(curColor) + "' face=Wingdings>ÛÜ</font> </div>";
-			string s3 = "<script language=javascript>" +
+			string syncTreeScript = "<script language=javascript>" +
 						@"function synctree(){"+
 						"\talert('TBD"+@"\n"+
 						"1.\tHow to find out from which doclib I came, so I can open the tree accordingly upon return? In a single site solution');"+
 						@"}"+
 						"</script>";
-			return s+s3+s2;
+			return showHideScript+syncTreeScript+syncTreeButton;
 		}	
 		/// <summary>
 		/// Returns "" for null and encodes both quote kinds, so values stay inside quoted and
